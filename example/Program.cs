@@ -16,7 +16,7 @@ using UnityEngine.Video;
 /// </summary>
 public static class Program
 {
-    public const float FrameTime = 1f / 60f;
+    private const float FrameTime = 1f / 60f;
 
     private const string Usage = "commands: click NAME | hover NAME | slide NAME VALUE | wait SECONDS | resize WIDTH HEIGHT";
 

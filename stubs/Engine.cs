@@ -81,13 +81,13 @@ namespace UnityEngine
 
             MonoBehaviour[] behaviours = Live<MonoBehaviour>();
 
-            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started && b.gameObject.activeInHierarchy))
             {
                 behaviour.started = true;
                 Send(behaviour, "Start");
             }
 
-            foreach (MonoBehaviour behaviour in behaviours.Where(b => b && b.gameObject.activeInHierarchy))
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => b.started && b.gameObject.activeInHierarchy))
             {
                 Send(behaviour, "Update");
             }
