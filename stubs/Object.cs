@@ -24,8 +24,7 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
-            GameObject gameObject = target as GameObject ?? ((Component)target).gameObject;
-            gameObject.keptOnLoad = true;
+            ((GameObject)target).keptOnLoad = true;
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
