@@ -117,7 +117,9 @@ namespace UnityEngine
         {
             this.name = name;
             Engine.objects.Add(this);
-            transform = AddComponent<Transform>();
+            // Set before any wake, which reads the hierarchy through it.
+            transform = new Transform { gameObject = this };
+            components.Add(transform);
         }
 
         public Transform transform { get; }
