@@ -77,6 +77,12 @@ public class TimingSliderController : MonoBehaviour
             return;
         }
 
+        // A held bar was already judged, or the stage has ended, so a tap then scores nothing.
+        if (isStopped)
+        {
+            return;
+        }
+
         // Stopped before judging, so the bar stays at the spot that was judged until RestartSlider
         // runs after the reaction.
         isStopped = true;

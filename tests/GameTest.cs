@@ -85,13 +85,14 @@ public abstract class GameTest
         return names;
     }
 
+    // Each tap waits out its 2 s reaction, since a tap while the bar is held scores nothing.
     protected static void Tap(float sliderValue, int times = 1)
     {
-        Program.Slide("TimingSlider", sliderValue);
-
         for (int i = 0; i < times; i++)
         {
+            Program.Slide("TimingSlider", sliderValue);
             Program.Click("ReactionA");
+            Program.Run(2.1f);
         }
     }
 }

@@ -179,6 +179,7 @@ public class JobTests : GameTest
             Program.Click(letter == "A" ? "ReactionB" : "ReactionA");
             Assert.Equal("stage" + stage + "_reaction" + letter, Video.clip.name);
             Assert.Empty(SEs());
+            Assert.Equal(2, Score());
 
             Program.Run(0.7f);
             Assert.Equal("", Text("JudgmentText"));
