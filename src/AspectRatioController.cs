@@ -27,6 +27,12 @@ public class AspectRatioController : MonoBehaviour
     /// </summary>
     private void Update()
     {
+        // Awake has already logged a missing camera; there is no rect to keep.
+        if (targetCamera == null)
+        {
+            return;
+        }
+
         UpdateAspectRatio();
     }
 

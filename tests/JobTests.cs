@@ -381,6 +381,10 @@ public class JobTests : GameTest
         Assert.Equal(0f, camera.rect.y);
         Assert.Equal(0.5f, camera.rect.width, 5);
         Assert.Equal(1f, camera.rect.height);
+
+        // Without a camera Awake logs it, and the frames still run.
+        new GameObject("NoCamera").AddComponent<AspectRatioController>();
+        Program.Run(0.1f);
     }
 
     [Fact]
