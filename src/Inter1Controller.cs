@@ -58,7 +58,7 @@ public class Inter1Controller : MonoBehaviour
                 nextStageButton.gameObject.SetActive(false);
             }
 
-            UnityEngine.SceneManagement.SceneManager.LoadScene("DemoEnd");
+            SceneManager.LoadScene("DemoEnd");
             return;
         }
 
@@ -69,6 +69,6 @@ public class Inter1Controller : MonoBehaviour
             nextStageButton.gameObject.SetActive(false);
         }
 
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Stage2");
+        SceneManager.LoadScene("Stage2");
     }
 }

@@ -52,6 +52,6 @@ public class Inter2Controller : MonoBehaviour
             nextStageButton.gameObject.SetActive(false);
         }
 
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Stage3");
+        SceneManager.LoadScene("Stage3");
     }
 }

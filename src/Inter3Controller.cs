@@ -51,6 +51,6 @@ public class Inter3Controller : MonoBehaviour
             // Hidden before loading so a repeated click cannot queue another load.
             nextStageButton.gameObject.SetActive(false);
         }
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Stage4");
+        SceneManager.LoadScene("Stage4");
     }
 }
