@@ -9,6 +9,9 @@ using Xunit;
 /// </summary>
 public class JobTests : GameTest
 {
+    // The time limit of each stage in the build's settings.
+    private static readonly (int, int)[] TimeLimits = { (1, 60), (2, 60), (3, 70), (4, 90) };
+
     [Fact]
     public void TitlePlaysItsBgmHidesThePanelsAndGreysTheGalleryWhileLocked()
     {
@@ -129,7 +132,7 @@ public class JobTests : GameTest
     {
         Load("Title");
 
-        foreach ((int stage, int limit) in new[] { (1, 60), (2, 60), (3, 70), (4, 90) })
+        foreach ((int stage, int limit) in TimeLimits)
         {
             Load("Stage" + stage);
             Assert.Equal("stage" + stage + "_bgm", Bgm.clip.name);
@@ -226,7 +229,7 @@ public class JobTests : GameTest
     {
         Load("Title");
 
-        foreach ((int stage, int limit) in new[] { (1, 60), (2, 60), (3, 70), (4, 90) })
+        foreach ((int stage, int limit) in TimeLimits)
         {
             Load("Stage" + stage);
             Program.Run(limit + 5.2f);
